@@ -9,7 +9,8 @@ using Valletra.PluginFramework;
 using ValletraCentralFx.Framework;
 using System.ComponentModel;
 using RCEngineLib;
-using Valletra.RCPlugin.RcBurnSupport.Properties;
+using DriveType = Valletra.RCPlugin.RcBurnSupport.DriveType;
+using UTrace = Valletra.Utils.UTrace;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
@@ -70,6 +71,22 @@ namespace Valletra.RCPlugin.Copy
 			// The device count is not used. The call is made only to register for connect
 			// notifications, as noted above.
 			_engine.EnumDevices(CapabilityPx.kWrite, out c);
+            _engine.OnReading += _engine_OnReading;
+            _engine.OnNewMedia += _engine_OnNewMedia;
+            _engine.OnNoMedia += _engine_OnNoMedia;
+
+            _discTask = _recordImageTask as DiscTaskPx;
+            _discTask.OnCheckMedia += _discTask_OnCheckMedia;
+            _discTask.OnInsertMedia += discTask_OnInsertMedia;
+            _discTask.OnProgress += discTask_OnProgress;
+            _discTask.OnError += discTask_OnError;
+            _discTask.OnComplete += discTask_OnComplete;
+            _discTask.OnCancelled += discTask_OnCancelled;
+
+            Properties.Settings.Default.PropertyChanged += Default_PropertyChanged;
+            _SelectImage.Items.CurrentChanged += Items_CurrentChanged;
+            OnHandleFiles += BurnImageTask_OnHandleFiles;
+            SelectDefaultDrive();
 		}
 
         #region Image Source selection Combo
@@ -477,6 +494,19 @@ namespace Valletra.RCPlugin.Copy
             }
         }
 
+        /// <summary>
+        /// Hands the record task the selected recorder and image for a new run, and remembers the
+        /// recorder.
+        /// </summary>
+        private void ConfigureJob()
+        {
+            _discTask.drive = _DriveList.GetSelectedDrive();
+            _recordImageTask.ImageFilePath = _SelectImage.SelectedItem as string;
+            _cancelBurn = false;
+            Properties.Settings.Default.LastRecorder = _DriveList.GetSelectedItem().Description;
+            Properties.Settings.Default.Save();
+        }
+
         private void ConfigureVerify()
         {
             _verifyEnabled = IsVerifyNeeded();
@@ -706,7 +736,7 @@ namespace Valletra.RCPlugin.Copy
         /// </summary>
         private void cmdBindingProgressCancel_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-			_cancelBurn = false;
+			_cancelBurn = true;
             _discTask.cancel();
         }
         #endregion

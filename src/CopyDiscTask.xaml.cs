@@ -22,6 +22,8 @@ using ValletraCentralFx.Framework;
 using ValletraCentralFx.Properties;
 using System.IO;
 using MessageBoxResult = System.Windows.MessageBoxResult;
+using PhysicalType = RCEngineLib.PhysicalMediaType;
+using DriveType = Valletra.RCPlugin.RcBurnSupport.DriveType;
 
 namespace Valletra.RCPlugin.Copy {
     /// <summary>
@@ -40,6 +42,57 @@ namespace Valletra.RCPlugin.Copy {
             // Initialized to empty so the bound text blocks start blank rather than null.
             this.SourceDiscTypeInfo = string.Empty;
             this.DestDiscTypeInfo = string.Empty;
+
+            _SourceDriveList = new DriveList(this, DriveType.Reader);
+            _DestDriveList = new DriveList(this, DriveType.Recorder);
+            _DriveSelectionSource.ItemsSource = _SourceDriveList;
+            _DriveSelectionDest.ItemsSource = _DestDriveList;
+
+            bool created;
+            _engine = EnginePx.Create(out created);
+            // Call EnumDevices so we get our connect notifications
+            int count = 0;
+            _engine.EnumDevices(CapabilityPx.kRead, out count);
+            _engine.OnReading += _engine_OnReading;
+            _engine.OnNewMedia += _engine_OnNewMedia;
+            _engine.OnNoMedia += _engine_OnNoMedia;
+
+            _discCopyTask = RcPluginHelper.CreateInstance("Valletra.RCDirectDiscCopyTask") as DirectDiscCopyTaskPx;
+            _recordImageTask = RcPluginHelper.CreateInstance("Valletra.RCRecordImageTask") as RecordImageTaskPx;
+            _createImageTask = RcPluginHelper.CreateInstance("Valletra.RCCreateImageTask") as CreateImageTaskPx;
+            _discDiskCopy = _discCopyTask as DiscTaskPx;
+            _discRecordImage = _recordImageTask as DiscTaskPx;
+            _discCreateImage = _createImageTask as DiscTaskPx;
+
+            SubscribeTask(_discDiskCopy, diskCopyDiscTask_OnError, _discTask_OnEnd);
+            SubscribeTask(_discRecordImage, recordImageDiscTask_OnError, _discTask_OnEnd);
+            SubscribeTask(_discCreateImage, recordImageDiscTask_OnError, SaveImage_discTask_OnEnd);
+            // The image is only the first pass of a staged copy: its end starts the record pass.
+            _discDiskCopy.OnComplete += discTask_OnComplete;
+            _discRecordImage.OnComplete += discTask_OnComplete;
+
+            Valletra.RCPlugin.Copy.Properties.Settings.Default.PropertyChanged += Default_PropertyChanged;
+            LoadOptions();
+            SelectDefaultDrives();
+
+            Service labellerService = PluginMgr.Current.ServiceList["RcLabeller"];
+            if (labellerService != null) {
+                Valletra.RCPlugin.RcLabellerSupport.DiscLabeller discLabeler = labellerService.GetService(typeof(Valletra.RCPlugin.RcLabellerSupport.DiscLabeller)) as Valletra.RCPlugin.RcLabellerSupport.DiscLabeller;
+                _LabellerInstalled = (discLabeler != null && discLabeler.IsInstalled);
+            }
+        }
+
+        /// <summary>
+        /// The events that every pass reports to the same handlers, and its own error and end
+        /// handlers.
+        /// </summary>
+        private void SubscribeTask(DiscTaskPx task, TaskErrorEventHandler onError, TaskEventHandler onEnd) {
+            task.OnCheckMedia += OnCheckMedia;
+            task.OnInsertMedia += discTask_OnInsertMedia;
+            task.OnProgress += discTask_OnProgress;
+            task.OnCancelled += discTask_OnCancelled;
+            task.OnError += onError;
+            task.OnEnd += onEnd;
         }
         #endregion Constructor
 
@@ -309,8 +362,8 @@ namespace Valletra.RCPlugin.Copy {
         /// <summary>
         /// Runs before burning. It captures the source logical type and labeller data, and notes an
         /// open dual-layer source so completion can warn that the disc is not finalized. For a
-        /// DVD-R DL dual-layer source, it asks the user to confirm when the reader drive is not a
-        /// DVD-R DL recorder; answering No cancels.
+        /// DVD-R DL dual-layer source, it asks the user to confirm when the destination drive is
+        /// not a DVD-R DL recorder; answering No cancels.
         /// </summary>
         private void OnCheckMedia(DrivePx drive, out bool cancel) {
             bool cancelBurn = false;
@@ -332,7 +385,7 @@ namespace Valletra.RCPlugin.Copy {
                 
                 if (disc.Valid && (disc.PhysicalType == PhysicalType.PHYSICAL_TYPE_DVD_DL_MINUS)) {
                     if (disc.DVD9) {
-                        if ((readerDrive.DVDMinus9Recorder == false)) {
+                        if ((_DestDriveList.GetSelectedDrive().DVDMinus9Recorder == false)) {
                             if ((MessageBoxResult.No == PluginMgr.Current.ShowMessageBox(this, Valletra.RCPlugin.Copy.Properties.Resources.Copy_NeedDashRDLRecorder, MessageBoxButton.YesNo, MessageBoxImage.Exclamation))) {
                                 cancelBurn = true;
                             }
@@ -381,11 +434,11 @@ namespace Valletra.RCPlugin.Copy {
         /// On cancel, the drive of the task that just ran is ejected.
         /// </summary>
         private void _discTask_OnEnd() {
-            if (_verifyEnabled && TaskUIState != TaskUIState.CANCELED) {
+            if (_verifyEnabled && !_cancelBurn) {
                 StartVerify();
             }
             else {
-            if (TaskUIState == TaskUIState.CANCELED) {
+            if (_cancelBurn) {
                     // eject media if the task was canceled.
                     ((IDriveMediaActions)((IDiscTaskPx)_currentDiscTask).drive).Eject(false);
                 }
@@ -394,7 +447,7 @@ namespace Valletra.RCPlugin.Copy {
 
         /// <summary>
         /// Deletes the image at ImageFilePath and then any numbered siblings beside it. For
-        /// "C:\tmp\copy.iso" it removes "copy.iso", then "copy (11).iso", "copy (12).iso" and so
+        /// "C:\tmp\copy.iso" it removes "copy.iso", then "copy (01).iso", "copy (02).iso" and so
         /// on, stopping at the first number with no file. Any failure is only traced, so cleanup
         /// never interrupts the task flow.
         /// </summary>
@@ -405,9 +458,9 @@ namespace Valletra.RCPlugin.Copy {
                     File.Delete(pRecordImageTask.ImageFilePath);
                     string extension = System.IO.Path.GetExtension(pRecordImageTask.ImageFilePath);
                     string startImage = pRecordImageTask.ImageFilePath.Substring(0, pRecordImageTask.ImageFilePath.Length - extension.Length);
-                    // Numbering starts at 11 and is padded to two digits by the D2 format, so the
-                    // first sibling probed is " (11)".
-                    int nextImage = 11;
+                    // Numbering starts at 1 and is padded to two digits by the D2 format, so the
+                    // first sibling probed is " (01)".
+                    int nextImage = 1;
 
                     string nextImageFilename = startImage + string.Format(" ({0:D2})", nextImage) + extension;
                     // A gap in the sequence ends the sweep. Files numbered after a missing one are
@@ -607,6 +660,61 @@ namespace Valletra.RCPlugin.Copy {
                 }
             }
         }
+
+    #region Configure
+        /// <summary>
+        /// First pass of a staged copy: the image of the source disc, in the temporary folder.
+        /// </summary>
+        private void ConfigureCreateImageJob() {
+            _discCreateImage.drive = _SourceDriveList.GetSelectedDrive();
+            _createImageTask.ImageFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CopyDisc.iso");
+            StartNewCopy();
+        }
+
+        /// <summary>
+        /// Copies from the source drive to the destination, or verifies that copy.
+        /// </summary>
+        private void ConfigureDirectCopyJob(StartDiscTaskType discTaskType) {
+            _discCopyTask.SourceDrive = _SourceDriveList.GetSelectedDrive();
+            _discDiskCopy.drive = _DestDriveList.GetSelectedDrive();
+            if (discTaskType == StartDiscTaskType.STDT_RECORD) {
+                StartNewCopy();
+            }
+        }
+
+        /// <summary>
+        /// Records the staged image to the destination, or verifies the disc against it.
+        /// </summary>
+        private void ConfigureBurnImageJob(StartDiscTaskType discTaskType) {
+            _discRecordImage.drive = _DestDriveList.GetSelectedDrive();
+            _recordImageTask.ImageFilePath = _createImageTask.ImageFilePath;
+            if (discTaskType == StartDiscTaskType.STDT_RECORD) {
+                StartNewCopy();
+            }
+        }
+
+        /// <summary>
+        /// A new copy (also Make Another and Retry) is not cancelled, verifies as the options ask,
+        /// and remembers both drives.
+        /// </summary>
+        private void StartNewCopy() {
+            _cancelBurn = false;
+            _verifyEnabled = Valletra.RCPlugin.Copy.Properties.Settings.Default.VerifyEnabled;
+            Valletra.RCPlugin.Copy.Properties.Settings.Default.LastReader = _SourceDriveList.GetSelectedItem().Description;
+            Valletra.RCPlugin.Copy.Properties.Settings.Default.LastRecorder = _DestDriveList.GetSelectedItem().Description;
+            Valletra.RCPlugin.Copy.Properties.Settings.Default.Save();
+        }
+
+        /// <summary>
+        /// Called once a pass has started. A record pass is followed by a verify pass when
+        /// _verifyEnabled still holds; a verify pass is the last, so none follows it.
+        /// </summary>
+        private void ConfigureVerify(StartDiscTaskType discTaskType) {
+            if (discTaskType == StartDiscTaskType.STDT_VERIFY) {
+                _verifyEnabled = false;
+            }
+        }
+    #endregion Configure
 
     #region _DriveSelectionChanged
         /// <summary>

@@ -12,8 +12,9 @@ using Valletra.WPF.Utils;
 using Valletra.WPF.Windows;
 using ValletraCentralFx;
 using ValletraCentralFx.Framework;
-using ValletraCentralFx.HomePage;
-using UTrace;
+using UTrace = Valletra.Utils.UTrace;
+using DriveType = Valletra.RCPlugin.RcBurnSupport.DriveType;
+using DiscPhysicalType = RCEngineLib.PhysicalMediaType;
 using System.IO;
 using System.Windows.Media.Animation;
 
@@ -36,6 +37,37 @@ namespace Valletra.RCPlugin.Copy
         public DiscTaskPx _discTask = null;
         private CreateImageTaskPx _createImageTask = null;
         private DriveList _DriveList;
+
+        public SaveImageTask()
+        {
+            InitializeComponent();
+
+            _DriveList = new DriveList(this, DriveType.Reader);
+            _DriveSelection.ItemsSource = _DriveList;
+
+            bool created;
+            _engine = EnginePx.Create(out created);
+            // Call EnumDevices so we get our connect notifications
+            int c = 0;
+            _engine.EnumDevices(CapabilityPx.kRead, out c);
+            _engine.OnReading += _engine_OnReading;
+            _engine.OnNewMedia += _engine_OnNewMedia;
+            _engine.OnNoMedia += _engine_OnNoMedia;
+
+            _createImageTask = RcPluginHelper.CreateInstance("Valletra.RCCreateImageTask") as CreateImageTaskPx;
+            _discTask = _createImageTask as DiscTaskPx;
+            _discTask.OnStart += _discTask_OnStart;
+            _discTask.OnCheckMedia += _discTask_OnCheckMedia;
+            _discTask.OnInsertMedia += discTask_OnInsertMedia;
+            _discTask.OnProgress += discTask_OnProgress;
+            _discTask.OnError += discTask_OnError;
+            _discTask.OnComplete += discTask_OnComplete;
+            _discTask.OnCancelled += discTask_OnCancelled;
+            _discTask.OnEnd += _discTask_OnEnd;
+
+            UpdateDefaultImageName();
+            SelectDefaultDrive();
+        }
 
         #region UI
 
@@ -260,6 +292,26 @@ namespace Valletra.RCPlugin.Copy
             StartJob();
         }
 
+        /// <summary>
+        /// Hands the create-image task the selected reader and the image path for a new run, and
+        /// remembers the reader; false when there is no reader or no path.
+        /// </summary>
+        private bool ConfigureJob()
+        {
+            DriveItem reader = _DriveList.GetSelectedItem();
+            if (reader == null || string.IsNullOrEmpty(_SelectImage.Text))
+            {
+                return false;
+            }
+
+            _discTask.drive = _DriveList.GetSelectedDrive();
+            _createImageTask.ImageFilePath = _SelectImage.Text;
+            _cancelBurn = false;
+            Settings.Default.LastReader = reader.Description;
+            Settings.Default.Save();
+            return true;
+        }
+
         private void StartJob()
         {
             // The host UI stays locked only while the job is configured, the drive path is locked
@@ -293,10 +345,10 @@ namespace Valletra.RCPlugin.Copy
             {
                 switch (err)
                 {
-                    case ProjectResultType.kEngErrBadImageTooManyFilesInRootDirectory:
-                        // The engine reports a too-many-root-files result here, but the message
-                        // shown is the disk-space text filled with the KB the image needs; it
-                        // offers Retry and Cancel.
+                    case ProjectResultType.kEngErrNotEnoughDiskSpace:
+                        // The engine reports too little room on the disk for the image: the
+                        // disk-space text is filled with the KB the image needs; it offers Retry
+                        // and Cancel.
                         ErrorData.Reset();
                         ErrorData.ErrorButtons = ErrorButtons.RetryCancel;
                         ErrorData.Text = String.Format(ValletraCentralFx.Properties.Resources.ResourceManager.GetString("RcsErrDiskSpace"), DiscTaskHelper.FormatKB(_createImageTask.NeededKB));
