@@ -72,9 +72,11 @@ namespace RCEngineLib
     }
 
     /// <summary>
-    /// A task's pass: OnStart, OnCheckMedia, OnInsertMedia until the drives hold what the pass needs,
-    /// then each phase's work and its progress in steps, then OnEnd and, unless an OnEnd handler
-    /// started this task again, OnComplete. cancel() ends it at its next step: OnEnd, OnCancelled.
+    /// A task's pass. Start raises OnStart, OnInsertMedia until the drives hold what the pass needs
+    /// and OnCheckMedia before it returns (so the pages read the source's type after Start); a
+    /// cancel there raises OnCancelled. Then, on the UI thread's timer, each phase's work and its
+    /// progress in steps, then OnEnd and, unless an OnEnd handler started this task again,
+    /// OnComplete. cancel() ends it at its next step: OnEnd, then OnCancelled.
     /// </summary>
     public abstract class DiscTaskPx : IDiscTaskPx
     {
@@ -135,7 +137,14 @@ namespace RCEngineLib
             _cancel = false;
             _cancelShown = false;
             _pass++;
-            _timer.Start();
+            if (BeginPass())
+            {
+                _timer.Start();
+            }
+            else
+            {
+                Raise(OnCancelled);
+            }
             return ProjectResultType.kSuccess;
         }
 
@@ -182,11 +191,6 @@ namespace RCEngineLib
 
             if (_percent == 0)
             {
-                if (_phaseIndex == 0 && !BeginPass())
-                {
-                    Raise(OnCancelled);
-                    return;
-                }
                 string fault = RunPhase(_phases[_phaseIndex]);
                 if (fault != null)
                 {
@@ -216,15 +220,11 @@ namespace RCEngineLib
             }
         }
 
-        /// <summary>OnStart, the media check and the insert prompts; false when the user cancels.</summary>
+        /// <summary>OnStart, the insert prompts and the media check; false when the user cancels.</summary>
         private bool BeginPass()
         {
             Raise(OnStart);
             bool cancel = false;
-            if (ChecksMediaAtStart() && OnCheckMedia != null)
-            {
-                OnCheckMedia(_drive, out cancel);
-            }
             foreach (KeyValuePair<DrivePx, NeedMediaType> need in Needs())
             {
                 while (!cancel && !Holds(need.Key, need.Value))
@@ -247,6 +247,10 @@ namespace RCEngineLib
                         }
                     }
                 }
+            }
+            if (!cancel && ChecksMediaAtStart() && OnCheckMedia != null)
+            {
+                OnCheckMedia(_drive, out cancel);
             }
             return !cancel;
         }
