@@ -266,12 +266,6 @@ namespace RCEngineLib
             return disc.IsRecordable;
         }
 
-        /// <summary>The blank media that recording <paramref name="source"/> needs.</summary>
-        protected static NeedMediaType BlankFor(DiscPx source)
-        {
-            return source.DVD9 ? NeedMediaType.kNeedDL : NeedMediaType.kNeedSL;
-        }
-
         private void RaiseProgress()
         {
             if (OnProgress == null)
@@ -316,6 +310,16 @@ namespace RCEngineLib
 
         /// <summary>The disc or image that is recorded.</summary>
         protected abstract DiscPx Source();
+
+        /// <summary>What the recorder must hold: the written disc to verify, or a blank one of the source's kind.</summary>
+        protected NeedMediaType RecorderNeed()
+        {
+            if ((Flags & StartDiscTaskType.STDT_VERIFY) != 0)
+            {
+                return NeedMediaType.kNeedDisc;
+            }
+            return Source().DVD9 ? NeedMediaType.kNeedDL : NeedMediaType.kNeedSL;
+        }
 
         protected override long PhaseKB()
         {
@@ -398,7 +402,7 @@ namespace RCEngineLib
         protected override Dictionary<DrivePx, NeedMediaType> Needs()
         {
             Dictionary<DrivePx, NeedMediaType> needs = new Dictionary<DrivePx, NeedMediaType>();
-            needs[drive] = ((Flags & StartDiscTaskType.STDT_VERIFY) != 0) ? NeedMediaType.kNeedDisc : BlankFor(Source());
+            needs[drive] = RecorderNeed();
             return needs;
         }
     }
@@ -441,7 +445,7 @@ namespace RCEngineLib
         {
             Dictionary<DrivePx, NeedMediaType> needs = new Dictionary<DrivePx, NeedMediaType>();
             needs[_sourceDrive] = NeedMediaType.kNeedDisc;
-            needs[drive] = ((Flags & StartDiscTaskType.STDT_VERIFY) != 0) ? NeedMediaType.kNeedDisc : BlankFor(Source());
+            needs[drive] = RecorderNeed();
             return needs;
         }
     }
