@@ -80,7 +80,11 @@ namespace Valletra.RCPlugin.RcBurnSupport
             {
                 content = "DVD video";
             }
-            return string.Format("{0}, {1} {2}, {3}", media, content, disc.VolumeLabel, FormatKB(disc.Used * 2));
+            if (!string.IsNullOrEmpty(disc.VolumeLabel))
+            {
+                content += " " + disc.VolumeLabel;
+            }
+            return string.Format("{0}, {1}, {2}", media, content, FormatKB(disc.Used * 2));
         }
 
         public static string FormatKB(long kb)
