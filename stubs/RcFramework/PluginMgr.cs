@@ -133,12 +133,15 @@ namespace Valletra.PluginFramework
 
     public static class RcPluginHelper
     {
-        /// <summary>Creates the class whose ProgId attribute is <paramref name="progId"/>.</summary>
+        /// <summary>
+        /// Creates the class whose ProgId attribute is <paramref name="progId"/>, from the
+        /// program's own assemblies (not the framework's).
+        /// </summary>
         public static object CreateInstance(string progId)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (assembly.IsDynamic)
+                if (assembly.IsDynamic || assembly.GlobalAssemblyCache)
                 {
                     continue;
                 }
