@@ -308,6 +308,9 @@ namespace RCEngineLib
             set { _enableBDVerifyNotRequired = value; }
         }
 
+        /// <summary>Data discs can be verified; audio can't.</summary>
+        public bool CanVerify { get { return Source().LogicalType != MediaLogicalType.LOGICAL_TYPE_AUDIO; } }
+
         /// <summary>The disc or image that is recorded.</summary>
         protected abstract DiscPx Source();
 
@@ -368,8 +371,6 @@ namespace RCEngineLib
         /// <summary>Images in .c2d, .bin and .cue files are read as the engine writes them.</summary>
         public bool IsDragonInstalled { get { return true; } }
 
-        public bool CanVerify { get { return Source().LogicalType != MediaLogicalType.LOGICAL_TYPE_AUDIO; } }
-
         protected override DiscPx Source()
         {
             return File.Exists(_imageFilePath) ? DiscPx.ReadImage(_imageFilePath) : DiscPx.None;
@@ -418,8 +419,6 @@ namespace RCEngineLib
             get { return _sourceDrive; }
             set { _sourceDrive = value; }
         }
-
-        public bool CanVerify { get { return Source().LogicalType != MediaLogicalType.LOGICAL_TYPE_AUDIO; } }
 
         protected override DiscPx Source()
         {
