@@ -668,6 +668,7 @@ namespace Valletra.RCPlugin.Copy {
         private void ConfigureCreateImageJob() {
             _discCreateImage.drive = _SourceDriveList.GetSelectedDrive();
             _createImageTask.ImageFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CopyDisc.iso");
+            _recordImageTask.ImageFilePath = _createImageTask.ImageFilePath;
             StartNewCopy();
         }
 

@@ -346,6 +346,7 @@ namespace RCEngineLib
                 return "The disc is too small for the source.";
             }
             target.Record(source);
+            drive.Insert(target); // the drive re-reads the disc it has written
             return null;
         }
     }
