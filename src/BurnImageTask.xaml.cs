@@ -468,9 +468,11 @@ namespace Valletra.RCPlugin.Copy
         {
             ProgressData.Percent = 0;
             ConfigureJob();
-            // If the drive path cannot be locked, the job is not started.
+            // If the drive path cannot be locked, the job is not started and the controls are
+            // usable again.
             if (!CommonBurnDlg.TryLockPath(_discTask.drive, this))
             {
+                EnableControls();
                 return;
             }
 

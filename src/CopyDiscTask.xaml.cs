@@ -496,6 +496,7 @@ namespace Valletra.RCPlugin.Copy {
             ConfigureBurnImageJob(discTaskType);
             
             if (CommonBurnDlg.TryLockPath(_discRecordImage.drive, this) == false) {
+                EnableControls();
                 return;
             }
 
@@ -621,6 +622,7 @@ namespace Valletra.RCPlugin.Copy {
                 ConfigureCreateImageJob();
                 
                 if (CommonBurnDlg.TryLockPath(_discCreateImage.drive, this) == false) {
+                    EnableControls();
                     return;
                 }
 
@@ -631,9 +633,11 @@ namespace Valletra.RCPlugin.Copy {
                 ConfigureDirectCopyJob(StartDiscTaskType.STDT_RECORD);
                 
                 // Both paths must be locked before starting. If the first lock succeeds and the
-                // second fails, the method returns without starting.
+                // second fails, the method returns without starting; re-enabling the controls
+                // releases the first lock.
                 if ((CommonBurnDlg.TryLockPath(_discDiskCopy.drive, this) == false)
                     || (CommonBurnDlg.TryLockPath(_discCopyTask.SourceDrive, this) == false)) {
+                    EnableControls();
                     return;
                 }
 
@@ -1119,12 +1123,12 @@ namespace Valletra.RCPlugin.Copy {
         }
 
         /// <summary>
-        /// A retry after a failed staged record burns the existing image again. Any other failure
-        /// restarts the whole copy.
+        /// A retry after a failed staged record burns the existing image again. Any other failure,
+        /// or one whose image a failed start has removed, restarts the whole copy.
         /// </summary>
         private void cmdBindingErrorRetry_Executed(object sender, ExecutedRoutedEventArgs e) {
             TaskUIState = TaskUIState.READY;
-            if ((StagedCopyEnabled() == true) && (_currentDiscTask == _discRecordImage)) {
+            if ((StagedCopyEnabled() == true) && (_currentDiscTask == _discRecordImage) && File.Exists(_recordImageTask.ImageFilePath)) {
                 BurnImage(StartDiscTaskType.STDT_RECORD);
             } else {
                 StartCopy();
