@@ -373,7 +373,7 @@ namespace Valletra.RCPlugin.Copy
             // Captured when the engine checks the media at start, because ImageDVD9 and Finalized
             // describe the image being burned. OnComplete reads it afterwards to warn that a
             // dual-layer image was left unfinalized.
-            _IsOpenDVD9 = (_recordImageTask.ImageDVD9 && !_recordImageTask.Finalized) ? true : false;
+            _IsOpenDVD9 = _recordImageTask.ImageDVD9 && !_recordImageTask.Finalized;
         }
         #endregion
 
@@ -515,7 +515,7 @@ namespace Valletra.RCPlugin.Copy
 
             RecordDiscTaskPx recordTask = _discTask as RecordDiscTaskPx;
             // The BD flag is the inverse of verify: it is set to true only when verify is off.
-            recordTask.EnableBDVerifyNotRequired = _verifyEnabled ? false : true;
+            recordTask.EnableBDVerifyNotRequired = !_verifyEnabled;
         }
 
         private bool IsVerifyNeeded()
@@ -526,12 +526,11 @@ namespace Valletra.RCPlugin.Copy
             // other image type is burned without verify.
             if (Properties.Settings.Default.VerifyEnabled)
             {
-                RecordImageTaskPx readImageTask = _discTask as RecordImageTaskPx;
-                if (readImageTask.ImageLogicalType == MediaLogicalType.kMLTypeAudio ||
-                    readImageTask.ImageLogicalType == MediaLogicalType.kMLTypeISO9660 ||
-                    readImageTask.ImageLogicalType == MediaLogicalType.kMLTypeISO9660_UDF ||
-                    readImageTask.ImageLogicalType == MediaLogicalType.kMLTypeJoliet_UDF ||
-                    readImageTask.ImageLogicalType == MediaLogicalType.kMLTypeVideo)
+                if (_recordImageTask.ImageLogicalType == MediaLogicalType.kMLTypeAudio ||
+                    _recordImageTask.ImageLogicalType == MediaLogicalType.kMLTypeISO9660 ||
+                    _recordImageTask.ImageLogicalType == MediaLogicalType.kMLTypeISO9660_UDF ||
+                    _recordImageTask.ImageLogicalType == MediaLogicalType.kMLTypeJoliet_UDF ||
+                    _recordImageTask.ImageLogicalType == MediaLogicalType.kMLTypeVideo)
                 {
                     fVerifyEnabled = true;
                 }
@@ -672,9 +671,6 @@ namespace Valletra.RCPlugin.Copy
 
         public void discTask_OnProgress(TaskProgressPx progress)
         {
-            // The drive description is taken from the record-image task viewed as a disc task.
-            DiscTaskPx burnTask = _recordImageTask as DiscTaskPx;
-
             ProgressData.CurrentSpeed = progress.CurrentSpeed;
             ProgressData.TargetSpeed = progress.TargetSpeed;
             ProgressData.Percent = progress.Percent;
@@ -683,7 +679,7 @@ namespace Valletra.RCPlugin.Copy
 
             ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);
 
-            ProgressData.DriveText = burnTask.drive.GetDescription(PluginMgr.Current.Language);
+            ProgressData.DriveText = _discTask.drive.GetDescription(PluginMgr.Current.Language);
 
             // The first progress event moves the page into the Progress state. Later events only
             // update the data.
