@@ -145,8 +145,7 @@ namespace Valletra.RCPlugin.Copy
             e.Handled = true;
 
             // Play the activation animation if animations are enabled
-            PluginMgr pluginMgr = PluginMgr.Current;
-            if (pluginMgr.EnableAnimations)
+            if (PluginMgr.Current.EnableAnimations)
             {
                 Storyboard activationStoryboard = this.TryFindResource("Activation") as Storyboard;
                 if (activationStoryboard != null)
@@ -317,7 +316,7 @@ namespace Valletra.RCPlugin.Copy
             // The host UI stays locked only while the job is configured, the drive path is locked
             // and the task is started; progress and completion arrive later through the task
             // events, after the lock is released.
-            PluginMgr.Current.LockUI(true); ;
+            PluginMgr.Current.LockUI(true);
             StartJobCore();
             PluginMgr.Current.LockUI(false);
         }
@@ -437,13 +436,11 @@ namespace Valletra.RCPlugin.Copy
 
         public void discTask_OnProgress(TaskProgressPx progress)
         {
-            DiscTaskPx task = _discTask;
-
             // No matter what phase we're in, show the Percent and Drive values and continue processing
             ProgressData.Percent = progress.Percent;
             ProgressData.SecondsLeft = progress.TimeLeft;
             ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);
-            ProgressData.DriveText = task.drive.GetDescription(PluginMgr.Current.Language);
+            ProgressData.DriveText = _discTask.drive.GetDescription(PluginMgr.Current.Language);
 
             // The first progress event switches the screen into the Progress state; later events
             // leave the state alone.
