@@ -350,8 +350,7 @@ namespace Valletra.RCPlugin.Copy {
         /// </summary>
         private void Default_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             LoadOptions();
-            RoutedEventArgs rokEvent = new RoutedEventArgs();
-            _DriveSelectionChanged(sender, rokEvent);
+            _DriveSelectionChanged(sender, new RoutedEventArgs());
         }
     #endregion main window event handlers
 
@@ -440,7 +439,7 @@ namespace Valletra.RCPlugin.Copy {
             else {
             if (_cancelBurn) {
                     // eject media if the task was canceled.
-                    ((IDriveMediaActions)((IDiscTaskPx)_currentDiscTask).drive).Eject(false);
+                    ((IDriveMediaActions)_currentDiscTask.drive).Eject(false);
                 }
             }
         }
@@ -453,11 +452,10 @@ namespace Valletra.RCPlugin.Copy {
         /// </summary>
         private void CleanupImage() {
             try {
-                RCEngineLib.RecordImageTaskPx pRecordImageTask = _recordImageTask;
-                if (String.IsNullOrEmpty(pRecordImageTask.ImageFilePath) == false) {
-                    File.Delete(pRecordImageTask.ImageFilePath);
-                    string extension = System.IO.Path.GetExtension(pRecordImageTask.ImageFilePath);
-                    string startImage = pRecordImageTask.ImageFilePath.Substring(0, pRecordImageTask.ImageFilePath.Length - extension.Length);
+                if (String.IsNullOrEmpty(_recordImageTask.ImageFilePath) == false) {
+                    File.Delete(_recordImageTask.ImageFilePath);
+                    string extension = System.IO.Path.GetExtension(_recordImageTask.ImageFilePath);
+                    string startImage = _recordImageTask.ImageFilePath.Substring(0, _recordImageTask.ImageFilePath.Length - extension.Length);
                     // Numbering starts at 1 and is padded to two digits by the D2 format, so the
                     // first sibling probed is " (01)".
                     int nextImage = 1;
@@ -540,8 +538,7 @@ namespace Valletra.RCPlugin.Copy {
                     logicalType = _SourceLogicalType;
                 }
                 else if (_currentDiscTask == _discRecordImage) {
-                    RCEngineLib.RecordImageTaskPx pRecordImageTask = _currentDiscTask as RCEngineLib.RecordImageTaskPx;
-                    logicalType = pRecordImageTask.ImageLogicalType;
+                    logicalType = _recordImageTask.ImageLogicalType;
                 }
                 else {
                     return false;
@@ -583,10 +580,9 @@ namespace Valletra.RCPlugin.Copy {
             else {
                 ConfigureDirectCopyJob(StartDiscTaskType.STDT_VERIFY);
                 
-                DiscTaskPx passDiscTask = _discCopyTask as DiscTaskPx;
-                ProjectResultType projError = passDiscTask.Start(StartDiscTaskType.STDT_VERIFY);
+                ProjectResultType projError = _discDiskCopy.Start(StartDiscTaskType.STDT_VERIFY);
                 if (projError != ProjectResultType.ENDED_SUCCESSFULLY) {
-                    CopyHelper.ShowStartupError(projError, this, passDiscTask);
+                    CopyHelper.ShowStartupError(projError, this, _discDiskCopy);
                     if (TaskUIState == TaskUIState.READY) {
                         EnableControls();
                     }
@@ -626,7 +622,7 @@ namespace Valletra.RCPlugin.Copy {
                     return;
                 }
 
-                _currentDiscTask = _createImageTask as DiscTaskPx;
+                _currentDiscTask = _discCreateImage;
                 error = _currentDiscTask.Start(StartDiscTaskType.STDT_COPY);
             } else {
                 GetLabellerInfo();
@@ -641,7 +637,7 @@ namespace Valletra.RCPlugin.Copy {
                     return;
                 }
 
-                _currentDiscTask = _discCopyTask as DiscTaskPx;
+                _currentDiscTask = _discDiskCopy;
 
                 RCEngineLib.RecordDiscTaskPx pRecordDiscTask = _currentDiscTask as RCEngineLib.RecordDiscTaskPx;
                 pRecordDiscTask.EnableBDVerifyNotRequired = !_verifyEnabled;
