@@ -67,10 +67,10 @@ namespace Valletra.RCPlugin.Copy
             _recordImageTask = RcPluginHelper.CreateInstance("Valletra.RCRecordImageTask") as RecordImageTaskPx;
 
             // Call EnumDevices so we get our connect notifications
-            int c = 0;
+            int count = 0;
 			// The device count is not used. The call is made only to register for connect
 			// notifications, as noted above.
-			_engine.EnumDevices(CapabilityPx.kWrite, out c);
+			_engine.EnumDevices(CapabilityPx.kWrite, out count);
             _engine.OnReading += _engine_OnReading;
             _engine.OnNewMedia += _engine_OnNewMedia;
             _engine.OnNoMedia += _engine_OnNoMedia;
@@ -739,7 +739,7 @@ namespace Valletra.RCPlugin.Copy
         }
         #endregion
 
-        #region Compete window command handlers
+        #region Complete window command handlers
         /// <summary>
         /// Done button clicked on the Complete page
         /// </summary>
@@ -842,21 +842,21 @@ namespace Valletra.RCPlugin.Copy
                 // association list exist, so callers may see null early on.
                 if (_ValidFileAssociations == null && TaskInfo != null && TaskInfo.FileAssociationList != null)
                 {
-                    bool isDragonInstalled = false;
+                    bool isSupported = false;
                     List<FileAssociation> validFAList = new List<FileAssociation>();
                     foreach (FileAssociation fa in TaskInfo.FileAssociationList)
                     {
                         // Reset for every association, so extensions other than the three below
                         // are always kept.
-                        isDragonInstalled = true;
+                        isSupported = true;
                         // .c2d, .bin and .cue are kept only when the record task reports
                         // IsDragonInstalled. The comparison is case-insensitive through ToLower.
                         if (fa.Extension.ToLower().CompareTo(".c2d") == 0 || fa.Extension.ToLower().CompareTo(".bin") == 0 || fa.Extension.ToLower().CompareTo(".cue") == 0)
                         {
-                            isDragonInstalled = _recordImageTask.IsDragonInstalled;
+                            isSupported = _recordImageTask.IsDragonInstalled;
 
                         }
-                        if (isDragonInstalled)
+                        if (isSupported)
                         {
                             validFAList.Add(fa);
                         }

@@ -48,8 +48,8 @@ namespace Valletra.RCPlugin.Copy
             bool created;
             _engine = EnginePx.Create(out created);
             // Call EnumDevices so we get our connect notifications
-            int c = 0;
-            _engine.EnumDevices(CapabilityPx.kRead, out c);
+            int count = 0;
+            _engine.EnumDevices(CapabilityPx.kRead, out count);
             _engine.OnReading += _engine_OnReading;
             _engine.OnNewMedia += _engine_OnNewMedia;
             _engine.OnNoMedia += _engine_OnNoMedia;
@@ -159,16 +159,16 @@ namespace Valletra.RCPlugin.Copy
         {
             // The last browsed folder takes priority; the user's Documents folder is used only
             // when none is stored.
-            string tmpImageName = Settings.Default.LastBrowseDir;
-            if (string.IsNullOrEmpty(tmpImageName))
+            string folder = Settings.Default.LastBrowseDir;
+            if (string.IsNullOrEmpty(folder))
             {
-                tmpImageName = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
 
             // Builds "<folder>\YYYY-MM-DD_HHMM.iso", e.g. "C:\Images\2010-03-07_0905.iso";
             // trimming the trailing separator keeps a root or slash-ended folder from producing a
             // doubled separator.
-            _SelectImage.Text = string.Format("{0}{6}{1:D2}-{2:D2}-{3:D2}_{4:D2}{5:D2}.iso", tmpImageName.TrimEnd(Path.DirectorySeparatorChar), DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, Path.DirectorySeparatorChar);
+            _SelectImage.Text = string.Format("{0}{6}{1:D2}-{2:D2}-{3:D2}_{4:D2}{5:D2}.iso", folder.TrimEnd(Path.DirectorySeparatorChar), DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, Path.DirectorySeparatorChar);
         }
         private void EjectButton_Click(object sender, RoutedEventArgs e)
         {
@@ -221,12 +221,12 @@ namespace Valletra.RCPlugin.Copy
 
             // With no stored folder, the dialog opens in the folder of the current path in the
             // text box.
-            string tmpInitialDirectory = Settings.Default.LastBrowseDir;
-            if (string.IsNullOrEmpty(tmpInitialDirectory))
-                tmpInitialDirectory = Path.GetDirectoryName(_SelectImage.Text);
+            string initialDirectory = Settings.Default.LastBrowseDir;
+            if (string.IsNullOrEmpty(initialDirectory))
+                initialDirectory = Path.GetDirectoryName(_SelectImage.Text);
 
             saveFileDialog.FileName = Path.GetFileNameWithoutExtension(_SelectImage.Text);
-            saveFileDialog.InitialDirectory = tmpInitialDirectory;
+            saveFileDialog.InitialDirectory = initialDirectory;
             saveFileDialog.Filter = sbFilter.ToString();
             // Overwrite is not prompted here, so choosing an existing file replaces it without a
             // question.
