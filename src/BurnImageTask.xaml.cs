@@ -675,7 +675,6 @@ namespace Valletra.RCPlugin.Copy
             ProgressData.TargetSpeed = progress.TargetSpeed;
             ProgressData.Percent = progress.Percent;
             ProgressData.SecondsLeft = progress.TimeLeft;
-            ProgressData.TargetSpeed = progress.TargetSpeed;
 
             ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);
 
